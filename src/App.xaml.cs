@@ -1,0 +1,6 @@
+namespace MrOrbit21
+{
+	public partial class App : System.Windows.Application
+	{
+	}
+}
