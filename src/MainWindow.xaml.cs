@@ -231,7 +231,7 @@ namespace MrOrbit21 {
 				t.Append("\nTimezone is GMT");
 			}
 			else {
-				t.AppendFormat("Timezone is {0} hours east of GMT", -m_TimeZoneHour);
+				t.AppendFormat("\nTimezone is {0} hours east of GMT", -m_TimeZoneHour);
 			}
 
 			textBoxSiteData.Text = t.ToString();
@@ -735,7 +735,7 @@ namespace MrOrbit21 {
 
 				int iyr = Int32.Parse(temp.Substring(18, 2));
 				double t = double.Parse(temp.Substring(20, 12));
-				m_SatArray[iSat].m_MeanMotionDot = double.Parse(temp.Substring(34, 10));
+				m_SatArray[iSat].m_MeanMotionDot = double.Parse(temp.Substring(33, 10));
 
 				m_SatArray[iSat].m_Epoch = t + CSatellite.JulianDay(iyr + 2000, 1, 1) - 1;
 			}

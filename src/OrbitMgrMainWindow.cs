@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace MrOrbit21
 {
@@ -705,5 +704,16 @@ namespace MrOrbit21
 
 	}
 
+	}
+
+	//---[ PredictionCompare ]-----------------------------------------
+	// Orders the boxed predictions of a day by local time, earliest first
+
+	class PredictionCompare : System.Collections.IComparer
+	{
+		public int Compare(object a, object b)
+		{
+			return ((CSatellite.Prediction)a).t.CompareTo(((CSatellite.Prediction)b).t);
+		}
 	}
 }
