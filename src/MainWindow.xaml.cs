@@ -9,6 +9,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using Microsoft.Win32;
 using System.Windows.Media.Effects;
@@ -165,8 +166,8 @@ namespace MrOrbit21 {
 			key = Registry.CurrentUser.CreateSubKey(siteSection);
 
 			m_SiteName = (string)key.GetValue("SiteName", "Las Cruces");
-			m_Longitude = double.Parse((string)key.GetValue("Longitude", "-106.7666666667"));
-			m_Latitude = double.Parse((string)key.GetValue("Latitude", "32.3166666667"));
+			m_Longitude = double.Parse((string)key.GetValue("Longitude", (-106.7666666667).ToString()));
+			m_Latitude = double.Parse((string)key.GetValue("Latitude", (32.3166666667).ToString()));
 			m_ElevationFeet = (int)key.GetValue("ElevationFeet", (int)3992);
 			m_TimeZoneHour = (int)key.GetValue("TimeZoneHour", (int)6);
 
@@ -299,7 +300,7 @@ namespace MrOrbit21 {
 				key.SetValue("OtherURL", wd.textBoxOther.Text);
 				textBoxSatDat.Text = wd.textBoxSatDat.Text;
 				key.SetValue("SatDatFilename", textBoxSatDat.Text);
-				if (wd.textBoxSatDat.Text.Substring(0, 3) == "TLE") {
+				if (wd.textBoxSatDat.Text.StartsWith("TLE")) {
 					key.SetValue("TLE", wd.textBoxTLE.Text);
 				}
 				if (m_WhatsUp == WhatIsDisplayed.SatData) {
@@ -430,7 +431,12 @@ namespace MrOrbit21 {
 			buttonMakePredictions.Content = "Abort";
 
 			// Read satellite dat / tle file into memory
-			readSatDat();
+			if (!readSatDat()) {
+				m_bMakingPredictions = false;
+				enableAll(true);
+				buttonMakePredictions.Content = "Make Predictions";
+				return;
+			}
 
 
 			// Get list of days to make predictions for
@@ -581,7 +587,7 @@ namespace MrOrbit21 {
 			buttonPrint.IsEnabled = bEnable || (buttonPrint == except);
 			buttonSaveToFile.IsEnabled = bEnable || (buttonSaveToFile == except);
 			buttonShowSats.IsEnabled = bEnable || (buttonShowSats == except);
-			buttonPreferences.IsEnabled = bEnable || (buttonShowSats == except);
+			buttonPreferences.IsEnabled = bEnable || (buttonPreferences == except);
 			datePickerStart.IsEnabled = bEnable || (datePickerStart == except);
 			datePickerStop.IsEnabled = bEnable || (datePickerStop == except);
 			checkBoxAllDay.IsEnabled = bEnable || (checkBoxAllDay == except);
@@ -604,7 +610,7 @@ namespace MrOrbit21 {
 			string sLine1, sLine2, sLine3;
 
 			// TLE check
-			if (textBoxSatDat.Text.Substring(0,3) == "TLE") {
+			if (textBoxSatDat.Text.StartsWith("TLE")) {
 				RegistryKey key = Registry.CurrentUser.CreateSubKey(m_MrOrbitRegistrySection);
 				string tle = (string)key.GetValue("TLE", @" ");
 
@@ -662,6 +668,7 @@ namespace MrOrbit21 {
 				// Make array of CSatellite for number of satellites in the dat file
 				if (i == 1) {
 					m_SatArray = new CSatellite[iSat];
+					m_nSats = 0;
 				}
 
 
@@ -682,28 +689,32 @@ namespace MrOrbit21 {
 						// Read second line
 						sLine2 = reader.ReadLine();
 						iCacheCount++;
-						if (sLine2[0] != '1') {
+						if (string.IsNullOrEmpty(sLine2) || sLine2[0] != '1') {
 							f.Close();
 							sLine1 = string.Format("Input file bad at line {0}", iCacheCount);
 							MyMessageBox(sLine1, "Message");
 							return false;
 						}
-						if (i == 1) {
-							parseLine1(sLine2, iSat);
+						if (i == 1 && !parseLine1(sLine2, iSat)) {
+							f.Close();
+							MyMessageBox(string.Format("Input file bad at line {0}", iCacheCount), "Message");
+							return false;
 						}
 
 
 						// Read third line
 						sLine3 = reader.ReadLine();
 						iCacheCount++;
-						if (sLine3[0] != '2') {
+						if (string.IsNullOrEmpty(sLine3) || sLine3[0] != '2') {
 							f.Close();
 							sLine1 = string.Format("Input file bad at line {0}", iCacheCount);
 							MyMessageBox(sLine1, "Message");
 							return false;
 						}
-						if (i == 1) {
-							parseLine2(sLine3, iSat);
+						if (i == 1 && !parseLine2(sLine3, iSat)) {
+							f.Close();
+							MyMessageBox(string.Format("Input file bad at line {0}", iCacheCount), "Message");
+							return false;
 						}
 
 						// Beginning of next CSatellite
@@ -734,8 +745,8 @@ namespace MrOrbit21 {
 				m_SatArray[iSat].m_Name2 = temp.Substring(9, 2) + " " + temp.Substring(11, 5);
 
 				int iyr = Int32.Parse(temp.Substring(18, 2));
-				double t = double.Parse(temp.Substring(20, 12));
-				m_SatArray[iSat].m_MeanMotionDot = double.Parse(temp.Substring(33, 10));
+				double t = double.Parse(temp.Substring(20, 12), CultureInfo.InvariantCulture);
+				m_SatArray[iSat].m_MeanMotionDot = double.Parse(temp.Substring(33, 10), CultureInfo.InvariantCulture);
 
 				m_SatArray[iSat].m_Epoch = t + CSatellite.JulianDay(iyr + 2000, 1, 1) - 1;
 			}
@@ -751,16 +762,16 @@ namespace MrOrbit21 {
 		{
 			try
 			{
-				m_SatArray[iSat].m_inclination = double.Parse(temp.Substring( 7, 9));
-				m_SatArray[iSat].m_BigOmega = double.Parse(temp.Substring(16, 9));
+				m_SatArray[iSat].m_inclination = double.Parse(temp.Substring( 7, 9), CultureInfo.InvariantCulture);
+				m_SatArray[iSat].m_BigOmega = double.Parse(temp.Substring(16, 9), CultureInfo.InvariantCulture);
 				m_SatArray[iSat].m_inclination /= 57.29577951308232; // rad
 				m_SatArray[iSat].m_BigOmega /= 57.29577951308232;
 
 				temp = '.' + temp.Substring(26, 37);
-				m_SatArray[iSat].m_eccentricity = double.Parse(temp.Substring(0, 8));
-				m_SatArray[iSat].m_LittleOmega = double.Parse(temp.Substring( 9, 8));
-				m_SatArray[iSat].m_MeanAnomaly = double.Parse(temp.Substring(18, 8));
-				m_SatArray[iSat].m_MeanMotion = double.Parse(temp.Substring(27));
+				m_SatArray[iSat].m_eccentricity = double.Parse(temp.Substring(0, 8), CultureInfo.InvariantCulture);
+				m_SatArray[iSat].m_LittleOmega = double.Parse(temp.Substring( 9, 8), CultureInfo.InvariantCulture);
+				m_SatArray[iSat].m_MeanAnomaly = double.Parse(temp.Substring(18, 8), CultureInfo.InvariantCulture);
+				m_SatArray[iSat].m_MeanMotion = double.Parse(temp.Substring(27), CultureInfo.InvariantCulture);
 
 				m_SatArray[iSat].m_LittleOmega /=  57.29577951308232;
 				m_SatArray[iSat].m_MeanAnomaly /= 360.0;
@@ -1311,10 +1322,16 @@ namespace MrOrbit21 {
 					}
 					i--;
 					if (i < 1)
+					{
+						enableAll();
 						return;
+					}
 				}
 				if (j == 100)
+				{
+					enableAll();
 					return;
+				}
 
 				sHour = t.Text.Substring(i, k - i);
 				if (sHour.IndexOf("Sunrise:") > 0)

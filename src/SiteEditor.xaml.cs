@@ -33,13 +33,15 @@ namespace MrOrbit21 {
 
 			RegistryKey key = Registry.CurrentUser.CreateSubKey(m_MrOrbitRegistrySection);
 			m_SiteSection = $"{m_MrOrbitRegistrySection}\\site{(int)key.GetValue("SiteNum", (int)0)}";
+			key.Close();
 			key = Registry.CurrentUser.CreateSubKey(m_SiteSection);
 
 			textBoxSiteName.Text = (string)key.GetValue("SiteName", "Las Cruces");
-			longitude = double.Parse((string)key.GetValue("Longitude", "-106.7666666667"));
-			latitude = double.Parse((string)key.GetValue("Latitude", "32.3166666667"));
+			longitude = double.Parse((string)key.GetValue("Longitude", (-106.7666666667).ToString()));
+			latitude = double.Parse((string)key.GetValue("Latitude", (32.3166666667).ToString()));
 			textBoxElevationFeet.Text = ((int)key.GetValue("ElevationFeet", (int)3992)).ToString();
 			textBoxTimeZoneHour.Text = ((int)key.GetValue("TimeZoneHour", (int)6)).ToString();
+			key.Close();
 
 			textBoxLongitudeDeg.Text = ((int)Math.Abs(longitude)).ToString();
 			textBoxLongitudeMin.Text = Math.Round((Math.Abs(longitude) - (int)Math.Abs(longitude)) * 60.0, 4).ToString();
@@ -89,6 +91,7 @@ namespace MrOrbit21 {
 			key.SetValue("Latitude", ((m_LatitudeDeg + m_LatitudeMin / 60.0) * m_NorthSouth).ToString());
 			key.SetValue("ElevationFeet", m_ElevationFeet);
 			key.SetValue("TimeZoneHour", m_TimeZoneHour);
+			key.Close();
 
 			m_bOKWasPressed = true;
 			Close();

@@ -88,7 +88,7 @@ namespace MrOrbit21 {
             string filenameVisual = "";
             string filenameISS;
 
-            if (textBoxSatDatFolder.Text[textBoxSatDatFolder.Text.Length-1] != '\\')
+            if (!textBoxSatDatFolder.Text.EndsWith("\\"))
                 textBoxSatDatFolder.Text += "\\";
             if (!Directory.Exists(textBoxSatDatFolder.Text)) {
                 MyMessageBox(textBoxSatDatFolder.Text + " folder does not exist", "Message");
@@ -141,6 +141,7 @@ namespace MrOrbit21 {
                     }   //while
                 }   // using tr
                 fsVisual.Close();
+                fsISS.Close();
             }   // using WebClient other than Visual
             enableAll(true);
             m_ISSFilename = filenameISS;
@@ -154,14 +155,14 @@ namespace MrOrbit21 {
 
             nDOY = 1 + CSatellite.JulianDay(utc.Year, utc.Month, utc.Day) - CSatellite.JulianDay(utc.Year, 1, 1);
             sb.Append(textBoxSatDatFolder.Text);
-            if (sb[sb.Length-1] != '\\')
+            if (!textBoxSatDatFolder.Text.EndsWith("\\"))
                 sb.Append('\\');
             if (!Directory.Exists(textBoxSatDatFolder.Text)) {
                 MyMessageBox(textBoxSatDatFolder.Text + " folder does not exist", "Message");
                 return;
             }   // if textBoxSatDatFolder.Text does not exist
             pos = textBoxOther.Text.LastIndexOf('/');
-            if (pos < 0)
+            if (pos < 0 || pos == textBoxOther.Text.Length - 1)
                 return;
             enableAll(false);
             string s = textBoxOther.Text.Substring(pos + 1);
@@ -185,6 +186,8 @@ namespace MrOrbit21 {
                 }
                 catch {
                     MyMessageBox("Failed to get " + s, "Message");
+                    enableAll(true);
+                    return;
                 }
             }   // using
             textBoxSatDat.Text = s;
@@ -228,8 +231,10 @@ namespace MrOrbit21 {
         }   // MyMessageBox
 
         private void buttonISSOnly_Click(object sender, RoutedEventArgs e) {
+            m_ISSFilename = null;
             buttonGet100_Click(null, null);
-            textBoxSatDat.Text = m_ISSFilename;
+            if (m_ISSFilename != null)
+                textBoxSatDat.Text = m_ISSFilename;
         }   // buttonISSOnly_Click
 
         private void buttonStarlinkSplit_Click(object sender, RoutedEventArgs e) {
