@@ -689,15 +689,10 @@ namespace MrOrbit21 {
 						// Read second line
 						sLine2 = reader.ReadLine();
 						iCacheCount++;
-						if (string.IsNullOrEmpty(sLine2) || sLine2[0] != '1') {
+						if (string.IsNullOrEmpty(sLine2) || sLine2[0] != '1' || (i == 1 && !parseLine1(sLine2, iSat))) {
 							f.Close();
 							sLine1 = string.Format("Input file bad at line {0}", iCacheCount);
 							MyMessageBox(sLine1, "Message");
-							return false;
-						}
-						if (i == 1 && !parseLine1(sLine2, iSat)) {
-							f.Close();
-							MyMessageBox(string.Format("Input file bad at line {0}", iCacheCount), "Message");
 							return false;
 						}
 
@@ -705,15 +700,10 @@ namespace MrOrbit21 {
 						// Read third line
 						sLine3 = reader.ReadLine();
 						iCacheCount++;
-						if (string.IsNullOrEmpty(sLine3) || sLine3[0] != '2') {
+						if (string.IsNullOrEmpty(sLine3) || sLine3[0] != '2' || (i == 1 && !parseLine2(sLine3, iSat))) {
 							f.Close();
 							sLine1 = string.Format("Input file bad at line {0}", iCacheCount);
 							MyMessageBox(sLine1, "Message");
-							return false;
-						}
-						if (i == 1 && !parseLine2(sLine3, iSat)) {
-							f.Close();
-							MyMessageBox(string.Format("Input file bad at line {0}", iCacheCount), "Message");
 							return false;
 						}
 
