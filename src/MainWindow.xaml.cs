@@ -68,7 +68,7 @@ namespace MrOrbit21 {
 			//----------------------------------------------------------
 			// Restore window position to where user left it
 			//----------------------------------------------------------
-			dat = (int)key.GetValue("WindowPosition", (int)0);
+			dat = (int)key.GetValue("WindowPosition", 0);
 			Top = top = dat / 65536;
 			Left = left = dat - top * 65536;
 
@@ -84,7 +84,7 @@ namespace MrOrbit21 {
 			//----------------------------------------------------------
 			// Restore window size to where user left it
 			//----------------------------------------------------------
-			dat = (int)key.GetValue("WindowSize", (int)47055597);
+			dat = (int)key.GetValue("WindowSize", 47055597);
 			Height = top = dat / 65536;
 			Width = left = dat - top * 65536;
 
@@ -95,7 +95,7 @@ namespace MrOrbit21 {
 			// Get today's date
 			year = DateTime.Now.Date.Year;
 			jd = CSatellite.JulianDay(year, DateTime.Now.Date.Month, DateTime.Now.Date.Day);
-			jdprev = (int)key.GetValue("Reminder", (int)0);
+			jdprev = (int)key.GetValue("Reminder", 0);
 			if (jd - jdprev > 30) {
 
 				MyMessageBox("You can see the position of a satellite every 10 seconds it is above the horizon by " +
@@ -119,7 +119,7 @@ namespace MrOrbit21 {
 			//iOpt = 1, show only 0:00 - 11:59 am, local time morning passages
 			//iOpt = 2, show only 12:00 - 23:59 pm, local time afternoon passes
 			//iOpt = 3, show both
-			dat = (int)key.GetValue("AmPmAll", (int)2);
+			dat = (int)key.GetValue("AmPmAll", 2);
 			if (dat <= 0) {
 				dat = -dat;
 				m_iOpt = 0;
@@ -148,28 +148,28 @@ namespace MrOrbit21 {
 			this.comboBoxMinElevation.Items.Add("60°");
 			this.comboBoxMinElevation.Items.Add("65°");
 			// Get user set minimum elevation
-			m_minElevation = (int)key.GetValue("MinElevation", (int)20);
+			m_minElevation = (int)key.GetValue("MinElevation", 20);
 			comboBoxMinElevation.Text = m_minElevation.ToString() + "°";
 
 
 			//----------------------------------------------------------
 			// Restore prediction output preferences
 			//----------------------------------------------------------
-			m_bPrefAzDecimal = ((int)key.GetValue("PrefAzDecimal", (int)1)) > 0;
-			m_PrefGoingRadio = (int)key.GetValue("PrefGoingRadio", (int)1);
+			m_bPrefAzDecimal = ((int)key.GetValue("PrefAzDecimal", 1)) > 0;
+			m_PrefGoingRadio = (int)key.GetValue("PrefGoingRadio", 1);
 
 			//----------------------------------------------------------
 			// Restore site data
 			//----------------------------------------------------------
-			dat = (int)key.GetValue("SiteNum", (int)0);	// number zero always exists
+			dat = (int)key.GetValue("SiteNum", 0);	// number zero always exists
 			siteSection = $"{m_MrOrbitRegistrySection}\\site{dat}";
 			key = Registry.CurrentUser.CreateSubKey(siteSection);
 
 			m_SiteName = (string)key.GetValue("SiteName", "Las Cruces");
 			m_Longitude = double.Parse((string)key.GetValue("Longitude", (-106.7666666667).ToString()));
 			m_Latitude = double.Parse((string)key.GetValue("Latitude", (32.3166666667).ToString()));
-			m_ElevationFeet = (int)key.GetValue("ElevationFeet", (int)3992);
-			m_TimeZoneHour = (int)key.GetValue("TimeZoneHour", (int)6);
+			m_ElevationFeet = (int)key.GetValue("ElevationFeet", 3992);
+			m_TimeZoneHour = (int)key.GetValue("TimeZoneHour", 6);
 
 			displaySiteInfo();
 
@@ -714,7 +714,7 @@ namespace MrOrbit21 {
 				}
 				finally {
 					if (reader != null)
-						((IDisposable)reader).Dispose();
+						reader.Dispose();
 				}
 
 				// Close dat file
@@ -1137,20 +1137,20 @@ namespace MrOrbit21 {
 			sb = new StringBuilder(256, 256);
 			for (i = 0; i < 100; i++)
 			{
-				if (chars[i] == (char)0)
+				if (chars[i] == '\0')
 					break;
 				sb.Append(chars[i]);
 			}
 
 			for (i = 0; i < 256; i++)
 			{
-				chars[i] = (char)0;
+				chars[i] = '\0';
 			}
 
 			textPointer.GetTextInRun(LogicalDirection.Forward, chars, 0, 256);
 			for (i = 0; i < 100; i++)
 			{
-				if (chars[i] == (char)0)
+				if (chars[i] == '\0')
 					break;
 				sb.Append(chars[i]);
 			}

@@ -32,15 +32,15 @@ namespace MrOrbit21 {
 			double longitude, latitude;
 
 			RegistryKey key = Registry.CurrentUser.CreateSubKey(m_MrOrbitRegistrySection);
-			m_SiteSection = $"{m_MrOrbitRegistrySection}\\site{(int)key.GetValue("SiteNum", (int)0)}";
+			m_SiteSection = $"{m_MrOrbitRegistrySection}\\site{(int)key.GetValue("SiteNum", 0)}";
 			key.Close();
 			key = Registry.CurrentUser.CreateSubKey(m_SiteSection);
 
 			textBoxSiteName.Text = (string)key.GetValue("SiteName", "Las Cruces");
 			longitude = double.Parse((string)key.GetValue("Longitude", (-106.7666666667).ToString()));
 			latitude = double.Parse((string)key.GetValue("Latitude", (32.3166666667).ToString()));
-			textBoxElevationFeet.Text = ((int)key.GetValue("ElevationFeet", (int)3992)).ToString();
-			textBoxTimeZoneHour.Text = ((int)key.GetValue("TimeZoneHour", (int)6)).ToString();
+			textBoxElevationFeet.Text = ((int)key.GetValue("ElevationFeet", 3992)).ToString();
+			textBoxTimeZoneHour.Text = ((int)key.GetValue("TimeZoneHour", 6)).ToString();
 			key.Close();
 
 			textBoxLongitudeDeg.Text = ((int)Math.Abs(longitude)).ToString();

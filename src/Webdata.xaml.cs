@@ -227,7 +227,7 @@ namespace MrOrbit21 {
             CenteredMessageBox dlg = new CenteredMessageBox();
             dlg.Title = title;
             dlg.textBlockMessage.Text = message;
-            _ = dlg.ShowDialog();
+            dlg.ShowDialog();
         }   // MyMessageBox
 
         private void buttonISSOnly_Click(object sender, RoutedEventArgs e) {
