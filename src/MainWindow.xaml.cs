@@ -199,7 +199,6 @@ namespace MrOrbit21 {
 			StringBuilder t = new StringBuilder(1024, 1024);
 			double temp;
 			int ihr, min;
-			CSatellite Sat = new CSatellite();
 
 			t.Append(m_SiteName);
 
@@ -955,7 +954,7 @@ namespace MrOrbit21 {
 
 				s.Clear();
 				CSatellite sat = m_SatArray[i];
-				double sma = 42241.1 * Math.Pow(sat.m_MeanMotion, -0.6666666666666666);
+				double sma = 42241.1 * Math.Pow(sat.m_MeanMotion, -2.0 / 3.0);
 				double perigee = (1.0 - sat.m_eccentricity) * sma;
 				double apogee = (1.0 + sat.m_eccentricity) * sma;
 				perigee -= 6378.16;
@@ -998,7 +997,7 @@ namespace MrOrbit21 {
 				StringBuilder sb = new StringBuilder(65536);
 				sb.Append(tr.Text);
 
-				int linelength = (int)((((1.45 * pd.PrintableAreaWidth / 12.0)))); // No idea why the 1.45 is needed
+				int linelength = (int)(1.45 * pd.PrintableAreaWidth / 12.0); // No idea why the 1.45 is needed
 
 				int j = 0;
 				while (true)
@@ -1560,9 +1559,7 @@ namespace MrOrbit21 {
 		// User selected the minumum elevation for predictions
 		private void comboBoxMinElevation_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			var x = e.AddedItems;
-
-			string z = (string)x[0];
+			string z = (string)e.AddedItems[0];
 
 			// Strip of degree symbol for conversion to digits
 			if (z[2] == 176)

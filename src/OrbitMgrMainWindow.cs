@@ -270,7 +270,7 @@ namespace MrOrbit21
 		// as a function of julian day
 		// Uses: Solar Ephemeris (Van Flandern and Pulkkinen) Ap. J. Supp. 41 pg. 391-411
 	{
-		double sd, cd, ms, mc, me, ds, sa, sb, tg;
+		double sd, cd, ms, mc, me, ds, sa, sb;
 		
 		ds = 0.9891538 + 0.002737911 * (jd - 2445700);
 		ds = (ds - (int)ds) * 2 * Math.PI;
@@ -281,8 +281,7 @@ namespace MrOrbit21
 		ms = 0.917408;
 		sa = sd * ms;
 		sb = 0.3979486;
-		tg = cd;
-		sun_ra = Math.Atan2(sa, tg);
+		sun_ra = Math.Atan2(sa, cd);
 		sun_dec = Math.Asin(sd * sb);
 
 	}
@@ -636,7 +635,7 @@ namespace MrOrbit21
 		se = Math.Sin(sun_dec);
 		cosine = (cd*m_xsat + sd*m_ysat + se*m_zsat) / m_rsat;  // where the sun is seen from the satellite
 		
-		bSunSide = cosine > 00;
+		bSunSide = cosine > 0;
 
 		if (Math.Abs(cosine) > 1.0) // floating point can be a problem.
 			cosine /= Math.Abs(cosine);

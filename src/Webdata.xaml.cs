@@ -109,11 +109,10 @@ namespace MrOrbit21 {
                     return;
                 }
                 textBoxSatDat.Text = filenameVisual;
-                string sVisual = filenameVisual;
-                filenameISS = sVisual.Replace("Visual", "ISS_Alone");
+                filenameISS = filenameVisual.Replace("Visual", "ISS_Alone");
                 string sLine1;
                 try {   // in case the Visual file does not exist yet.  UTC may be ahead of the US.
-                    fsVisual = File.Open(sVisual, FileMode.Open, FileAccess.Read, FileShare.None);
+                    fsVisual = File.Open(filenameVisual, FileMode.Open, FileAccess.Read, FileShare.None);
                 }
                 catch {
                     enableAll(true);
