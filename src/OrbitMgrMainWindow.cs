@@ -370,36 +370,36 @@ namespace MrOrbit21
 			rz = gu * m_zsat;
 
 			// relative position, velocity and half acceleration
-			double nx = ( m_xsat - m_xEarth );
-			double vx2 = (m_vxs - vx);
-			double rxx = 0.5*(rx - ax);
-			double rx2 = rxx + rxx;
+			double dx = ( m_xsat - m_xEarth );
+			double dvx = (m_vxs - vx);
+			double hax = 0.5*(rx - ax);
+			double rax = hax + hax;
 			
-			double ny = ( m_ysat - m_yEarth );
-			double vy2 =  ( m_vys - vy);
-			double ryy = 0.5*(ry - ay);
-			double ry2 = ryy + ryy;
+			double dy = ( m_ysat - m_yEarth );
+			double dvy =  ( m_vys - vy);
+			double hay = 0.5*(ry - ay);
+			double ray = hay + hay;
 			
-			double nz = ( m_zsat - m_zEarth );
-			double vz2 = ( m_vzs );
-			double rzz = 0.5*rz;
-			double rz2 = rzz + rzz;
+			double dz = ( m_zsat - m_zEarth );
+			double dvz = ( m_vzs );
+			double haz = 0.5*rz;
+			double raz = haz + haz;
 
 			// coefficients of the cubic in the time step
-			var dd = vx2*nx + vy2*ny + vz2*nz;
-			var nn = nx*rx2 + ny*ry2 + nz*rz2 + vx2*vx2 + vy2*vy2 + vz2*vz2;
-			var ll = vx2*rx2 + vy2*ry2 + vz2*rz2 + vx2*rxx + vy2*ryy + vz2*rzz;
-			var ur = rxx*rx2 + ryy*ry2 + rzz*rz2;
+			var c0 = dvx*dx + dvy*dy + dvz*dz;
+			var c1 = dx*rax + dy*ray + dz*raz + dvx*dvx + dvy*dvy + dvz*dvz;
+			var c2 = dvx*rax + dvy*ray + dvz*raz + dvx*hax + dvy*hay + dvz*haz;
+			var c3 = hax*rax + hay*ray + haz*raz;
 
-			var dt1 = ll / ur;
-			var dt2 = nn / ur;
-			var dt3 = dd / ur;
+			var dt1 = c2 / c3;
+			var dt2 = c1 / c3;
+			var dt3 = c0 / c3;
 			var hp = dt2 - dt1 * dt1 / 3.0;
 
 			var cube = (2.0 * dt1 * dt1 * dt1 - 9.0 * dt1 * dt2) / 27.0 + dt3;
-			var hhhh = cube * cube / 4.0 + hp * hp * hp / 27.0;
+			var discriminant = cube * cube / 4.0 + hp * hp * hp / 27.0;
 
-			if (hhhh < 0.0)
+			if (discriminant < 0.0)
 			{
 				// no single real root, try half an orbit later
 				t = t + 12.0 / (m_MeanMotion - cosi);
@@ -407,13 +407,13 @@ namespace MrOrbit21
 			}
 
 			// Cardano's formula
-			hhhh = Math.Sqrt(hhhh);
-			double p = -cube / 2.0 + hhhh;	
+			discriminant = Math.Sqrt(discriminant);
+			double p = -cube / 2.0 + discriminant;	
 			double temp = Math.Pow(Math.Abs(p), 1.0 / 3.0);
 			if (p < 0.0)
 				temp = -temp;
 
-			p = -cube / 2.0 - hhhh;
+			p = -cube / 2.0 - discriminant;
 			double m = Math.Pow(Math.Abs(p), 1.0 / 3.0);
 			if (p < 0.0) 
 				m = -m;
