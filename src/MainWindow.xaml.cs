@@ -1106,13 +1106,13 @@ namespace MrOrbit21 {
 			int year, month, day;
 			StringBuilder s = new StringBuilder(6000, 6000);
 			char[] chars = new char[256];
-			double jdf;
+			double hourGMT;
 			string fltline;
 			string cc;
 			int jd, dayWeek;
 			double sunrise, sunset;
-			double az, el, dot, len, ra, dec, shadow, magest;
-			bool b;
+			double az, el, dot, losr, ra, dec, shadow, magest;
+			bool bSunSide;
 			string sHour;
 			double dsave;
 
@@ -1392,11 +1392,11 @@ namespace MrOrbit21 {
 			richTextBoxResults.AppendText(s.ToString());
 
 			richTextBoxResults.AppendText("  Time    Azimuth   Elevation   Distance   LOSR    Mag    R.A.   Dec.  Shadow\n");
-			jdf = hours + mins / 60.0 + secs2 / 3600.0 + m_TimeZoneHour;
+			hourGMT = hours + mins / 60.0 + secs2 / 3600.0 + m_TimeZoneHour;
 			while (true)
 			{
-				jdf -= 10.0 / 3600.0;
-				m_SatArray[iSat].GetSatellitePosition(jd, jdf);
+				hourGMT -= 10.0 / 3600.0;
+				m_SatArray[iSat].GetSatellitePosition(jd, hourGMT);
 				m_SatArray[iSat].GetElevation(out el);
 				if (el <= 0)
 					break;
@@ -1406,12 +1406,12 @@ namespace MrOrbit21 {
 			{
 				m_SatArray[iSat].GetAzimuth(out az);
 				m_SatArray[iSat].GetDirOfTravel(out dot);
-				len = m_SatArray[iSat].LOSR();
+				losr = m_SatArray[iSat].LOSR();
 				m_SatArray[iSat].GetRaDec(out ra, out dec);
 
-				magest = m_SatArray[iSat].MagEstimate(jd, out shadow, out b);
+				magest = m_SatArray[iSat].MagEstimate(jd, out shadow, out bSunSide);
 
-				HourMinSec(jdf - m_TimeZoneHour, out i, out j, out k);
+				HourMinSec(hourGMT - m_TimeZoneHour, out i, out j, out k);
 				dsave = m_SatArray[iSat].m_ds;
 				s.Clear();
 				if (m_bPrefAzDecimal) {
@@ -1425,8 +1425,8 @@ namespace MrOrbit21 {
 					(int)(el * 57.29577951308232 + 0.5), (int)(dsave + 0.5));
 				HourMin(ra, out i, out j);
 
-				s.AppendFormat("  {0,8:N4} {1,5:N1}   {2,2}:{3,2} {4,6:N1}  ", len, magest, i.ToString("00"), j.ToString("00"), dec);
-				if (b)
+				s.AppendFormat("  {0,8:N4} {1,5:N1}   {2,2}:{3,2} {4,6:N1}  ", losr, magest, i.ToString("00"), j.ToString("00"), dec);
+				if (bSunSide)
 				{
 					s.AppendFormat("Sun Side\n");
 				}
@@ -1436,8 +1436,8 @@ namespace MrOrbit21 {
 				}
 				richTextBoxResults.AppendText(s.ToString());
 
-				jdf += 10.0 / 3600.0;
-				m_SatArray[iSat].GetSatellitePosition(jd, jdf);
+				hourGMT += 10.0 / 3600.0;
+				m_SatArray[iSat].GetSatellitePosition(jd, hourGMT);
 				m_SatArray[iSat].GetElevation(out el);
 			} while (el > 0.0);
 			richTextBoxResults.AppendText("\n");
