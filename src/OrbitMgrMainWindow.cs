@@ -407,13 +407,13 @@ namespace MrOrbit21
 			}
 
 			// Cardano's formula
-			discriminant = Math.Sqrt(discriminant);
-			double p = -cube / 2.0 + discriminant;	
+			var sqrtDiscriminant = Math.Sqrt(discriminant);
+			double p = -cube / 2.0 + sqrtDiscriminant;	
 			double temp = Math.Pow(Math.Abs(p), 1.0 / 3.0);
 			if (p < 0.0)
 				temp = -temp;
 
-			p = -cube / 2.0 - discriminant;
+			p = -cube / 2.0 - sqrtDiscriminant;
 			double m = Math.Pow(Math.Abs(p), 1.0 / 3.0);
 			if (p < 0.0) 
 				m = -m;
